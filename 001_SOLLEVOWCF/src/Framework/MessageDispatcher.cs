@@ -1,4 +1,3 @@
-using Sytazo.IO.cc;
 using SOLLEVO.WCF.Network;
 using System;
 using System.Collections.Generic;
