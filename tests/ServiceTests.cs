@@ -27,10 +27,11 @@ namespace SOLLEVO.WCF.Tests
             Server = StartServer(ServerGot);
         }
 
-        protected ServerService StartServer(BlockingCollection<string> got)
+        protected ServerService StartServer(BlockingCollection<string> got, BlockingCollection<string> connected = null)
         {
             var server = new ServerService(Name);
             server.RegisterNotifier((source, content) => got.Add(source + ":" + content));
+            server.RegisterConnector(id => connected?.Add(id));
             server.Start();
             return server;
         }
