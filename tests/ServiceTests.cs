@@ -5,6 +5,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 // ServerService keeps its host in a static field and Observers.Server is static: one server per process at a time.
@@ -108,7 +109,7 @@ namespace SOLLEVO.WCF.Tests
         }
 
         [Fact]
-        public void Request()
+        public async Task Request()
         {
             Server.RegisterResponder((source, content) =>
             {
@@ -126,7 +127,7 @@ namespace SOLLEVO.WCF.Tests
             var response = a.Request(Message(Name, "hello"));
             Assert.Equal(200, response.Header.Status);
             Assert.Equal("a:HELLO", response.Content);
-            Assert.Equal("a:ASYNC", a.RequestAsync(Message(Name, "async")).Result.Content);
+            Assert.Equal("a:ASYNC", (await a.RequestAsync(Message(Name, "async"))).Content);
 
             Assert.Equal("a answers " + Name, Server.Request(Message("a", "x")).Content);
 

@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Threading;
 using WcfClient;
 using Xunit;
 
@@ -62,6 +63,8 @@ namespace SOLLEVO.WCF.Tests
             Assert.Equal("r", Next(connected));
             cpp.Notify("again", &code);
             Assert.Equal("r:again", Next(got));
+            // WCFCPP.Stop aborts a reconnect thread that has not ended (it sleeps 500 ms after connecting)
+            Thread.Sleep(1000);
             cpp.Stop();
         }
     }
