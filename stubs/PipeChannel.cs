@@ -151,7 +151,7 @@ namespace System.ServiceModel
                     _stream.Flush();
                 }
             }
-            catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
+            catch (Exception ex) when (ex is IOException || State != CommunicationState.Opened)
             {
                 Break();
                 throw new CommunicationException("The connection was lost.", ex);
@@ -189,8 +189,9 @@ namespace System.ServiceModel
                     pending?.Finish(kind == FaultFrame ? name : null, parts);
                 }
             }
-            catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
+            catch (Exception ex) when (ex is IOException || State != CommunicationState.Opened)
             {
+                // the other end has gone, or Close disposed the stream under a waiting read
             }
             Break();
         }

@@ -65,8 +65,9 @@ namespace System.ServiceModel
                     }
                 }
             }
-            catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
+            catch (Exception ex) when (ex is IOException || State == CommunicationState.Closed)
             {
+                // Close disposes the listener under a waiting WaitForConnection
             }
         }
 

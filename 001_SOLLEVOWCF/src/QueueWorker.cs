@@ -78,7 +78,11 @@ namespace SOLLEVO.WCF
             try
             {
                 _queue?.CompleteAdding();
-                _thread?.Abort();
+                //先等待线程自行结束，仍在处理时才终止(Mono在线程正在退出时Abort会崩溃)
+                if (_thread?.Join(500) == false)
+                {
+                    _thread.Abort();
+                }
             }
             catch (Exception ex)
             {
