@@ -57,7 +57,7 @@ namespace SOLLEVO.WCF.Tests
             return item;
         }
 
-        public virtual void Dispose()
+        public void Dispose()
         {
             _clients.ForEach(c => { c.Stop(); c.Dispose(); });
             Server.Stop();
