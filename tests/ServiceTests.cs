@@ -73,10 +73,12 @@ namespace SOLLEVO.WCF.Tests
             var connected = new BlockingCollection<string>();
             var disconnected = new BlockingCollection<string>();
             Server.RegisterConnector(connected.Add);
+            Server.RegisterConnector(id => connected.Add(id + " again"));
             Server.RegisterDisconnector(disconnected.Add);
 
             var client = Client("a");
             Assert.Equal("a", Next(connected));
+            Assert.Equal("a again", Next(connected));
             Assert.Equal(new[] { "a" }, Server.ClientIDs);
             Assert.Equal(ServiceState.Opened, client.State);
 
@@ -185,6 +187,7 @@ namespace SOLLEVO.WCF.Tests
         {
             var previewed = new BlockingCollection<string>();
             Server.PreviewMessageProcess += (sender, message) => previewed.Add(message.Content);
+            var got = new BlockingCollection<string>();
             var release = new ManualResetEvent(false);
             Server.RegisterNotifier((source, content) =>
             {
@@ -192,7 +195,7 @@ namespace SOLLEVO.WCF.Tests
                 {
                     release.WaitOne();
                 }
-                ServerGot.Add(content);
+                got.Add(content);
             });
             string queue = null;
             queue = Server.AddQueueFilterWithCreateQueue("slow", m => m.Content == "hold" || m.Content == "queued" ? queue : null);
@@ -206,10 +209,10 @@ namespace SOLLEVO.WCF.Tests
 
             // the default queue goes on while "slow" is held
             a.Notify(Message(Name, "free"));
-            Assert.Equal("free", Next(ServerGot));
+            Assert.Equal("free", Next(got));
             release.Set();
-            Assert.Equal("hold", Next(ServerGot));
-            Assert.Equal("queued", Next(ServerGot));
+            Assert.Equal("hold", Next(got));
+            Assert.Equal("queued", Next(got));
             Assert.Contains("free", previewed);
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
 
 namespace SOLLEVO.WCF.Framework
 {
@@ -35,10 +36,10 @@ namespace SOLLEVO.WCF.Framework
                 throw new ArgumentNullException(nameof(processor));
             }
 
-            if (ProcessorDict.ContainsKey(processorType) && ProcessorDict[processorType] != null)
+            if (ProcessorDict.ContainsKey(processorType) && ProcessorDict[processorType] != null && ProcessorDict[processorType].Contains(processor))
             {
-                ProcessorDict[processorType].TryDequeue(out var res);
-                return res;
+                ProcessorDict[processorType] = new ConcurrentQueue<Processor>(ProcessorDict[processorType].Where(p => p != processor));
+                return processor;
             }
             return null;
         }
