@@ -40,7 +40,7 @@ public class WCFCPP
 				this._autoReconnect = autoReconnect;
 				if (autoReconnect)
 				{
-					this._client.ServerStateChanged += new EventHandler<ServiceState>(this.ServiceStateRecall);
+					this._client.ServerStateChanged += this.ServiceStateRecall;
 				}
 			}
 			catch (System.ServiceModel.EndpointNotFoundException)
@@ -68,7 +68,7 @@ public class WCFCPP
 			}
 			if (this._autoReconnect)
 			{
-				this._client.ServerStateChanged -= new EventHandler<ServiceState>(this.ServiceStateRecall);
+				this._client.ServerStateChanged -= this.ServiceStateRecall;
 			}
 			this._client.Stop(true);
 			this._client.DisposeClient();
@@ -190,7 +190,7 @@ public class WCFCPP
 		if (e == ServiceState.ConnectionLost || e == ServiceState.Reconnect)
 		{
 			this._currentState = State.kBreaking;
-			this._reconnectThread = new Thread(new ThreadStart(this.ReconnectService));
+			this._reconnectThread = new Thread(this.ReconnectService);
 			this._reconnectThread.Start();
 		}
 	}
