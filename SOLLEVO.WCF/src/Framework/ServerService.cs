@@ -60,10 +60,10 @@ namespace SOLLEVO.WCF.Framework
 
         public override void Notify(RequestMessage requestMessage)
         {
-            NotfiyInner(requestMessage, Managers.ChannelInfo.Id);
+            NotifyInner(requestMessage, Managers.ChannelInfo.Id);
         }
 
-        private void NotfiyInner(RequestMessage requestMessage, string sourceId)
+        private void NotifyInner(RequestMessage requestMessage, string sourceId)
         {
             base.Notify(requestMessage);
             CheckHostChannelIsOK();
@@ -116,7 +116,7 @@ namespace SOLLEVO.WCF.Framework
                 try
                 {
                     RequestMessage newRequestMessage = new RequestMessage(requestMessage.Header.Clone(client), requestMessage.Content);
-                    NotfiyInner(newRequestMessage, Managers.ChannelInfo.Id);
+                    NotifyInner(newRequestMessage, Managers.ChannelInfo.Id);
                 }
                 catch (Exception e)
                 {
@@ -159,7 +159,7 @@ namespace SOLLEVO.WCF.Framework
             if (!requestMessage.Header.TargetId.Equals(Managers.ChannelInfo.Id))
             {
                 WCFLog.Info("开始转发Id为" + requestMessage.Header.Id + "的Notify消息");
-                NotfiyInner(requestMessage, requestMessage.Header.SourceId);
+                NotifyInner(requestMessage, requestMessage.Header.SourceId);
 
                 return;
             }
